@@ -3,8 +3,10 @@
  * through ExcelDataReader, with only the members the plug-in calls.
  */
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using ExcelDataReader;
 
@@ -15,9 +17,13 @@ namespace System.Data.OleDb
 		public OleDbConnection(string connectionString)
 		{
 			FileName = Regex.Match(connectionString, @"data source=([^;]*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+			ImportMode = Regex.IsMatch(connectionString, @"IMEX=1", RegexOptions.IgnoreCase);
 		}
 
 		public string FileName { get; }
+
+		/// <summary>IMEX=1 in Extended Properties: every cell is read as text.</summary>
+		public bool ImportMode { get; }
 
 		public void Close()
 		{
@@ -36,7 +42,9 @@ namespace System.Data.OleDb
 		}
 
 		/// <summary>
-		/// Adds the sheet named in [Name$] as a table of string columns named by its first row.
+		/// Adds the sheet named in [Name$] as a table whose columns are named by its first row.
+		/// Outside import mode each column takes the type most of its first eight rows hold, as
+		/// Jet does, and cells of another type are read as null.
 		/// </summary>
 		public int Fill(DataSet dataSet)
 		{
@@ -46,18 +54,21 @@ namespace System.Data.OleDb
 				do {
 					if (!string.Equals(reader.Name, sheet, StringComparison.OrdinalIgnoreCase))
 						continue;
-					DataTable table = dataSet.Tables.Add(reader.Name);
+					List<object[]> rows = new List<object[]>();
 					while (reader.Read()) {
 						object[] values = new object[reader.FieldCount];
-						for (int i = 0; i < reader.FieldCount; i++)
-							values[i] = reader.GetValue(i) == null ? (object)DBNull.Value : reader.GetValue(i).ToString();
-						if (table.Columns.Count == 0) {
-							foreach (object name in values)
-								table.Columns.Add(name as string, typeof(string));
-						} else {
-							table.Rows.Add(values);
-						}
+						reader.GetValues(values);
+						rows.Add(values);
 					}
+					DataTable table = dataSet.Tables.Add(reader.Name);
+					for (int i = 0; rows.Count > 0 && i < rows[0].Length; i++) {
+						Type type = connection.ImportMode ? null : rows.Skip(1).Take(8).Select(r => r[i]).Where(v => v != null)
+							.GroupBy(v => v.GetType()).OrderByDescending(g => g.Count()).Select(g => g.Key).FirstOrDefault();
+						table.Columns.Add(rows[0][i] as string, type ?? typeof(string));
+					}
+					foreach (object[] values in rows.Skip(1))
+						table.Rows.Add(values.Select((v, i) => v == null || !(connection.ImportMode || v.GetType() == table.Columns[i].DataType) ? DBNull.Value
+							: connection.ImportMode ? v.ToString() : v).ToArray());
 					return table.Rows.Count;
 				} while (reader.NextResult());
 			}

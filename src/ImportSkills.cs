@@ -204,7 +204,7 @@ namespace ImportSkills
 			if (string.IsNullOrEmpty(sheetName))
 				return false;
 
-			conn = new System.Data.OleDb.OleDbConnection(string.Format("provider=Microsoft.Jet.OLEDB.4.0; data source={0}; Extended Properties=\"Excel 8.0;IMEX+1;\"", fileName));
+			conn = new System.Data.OleDb.OleDbConnection(string.Format("provider=Microsoft.Jet.OLEDB.4.0; data source={0}; Extended Properties=\"Excel 8.0;IMEX=1;\"", fileName));
 
 			// A "]" in the name would close the bracketed identifier early, so it is stripped;
 			// "Sheet1" becomes select * from [Sheet1$].
@@ -264,7 +264,7 @@ namespace ImportSkills
 							labelName = skill.Field<string>("Label").ToLower();
 
 							// Looks up the existing label's key by its lowercased name.
-							key = Labels.SingleOrDefault((Func<KeyValuePair<string, string>, bool>)(x => x.Value == labelName)).Key;
+							key = Labels.FirstOrDefault((Func<KeyValuePair<string, string>, bool>)(x => x.Value == labelName)).Key;
 						} else {
 							// Not an existing Add Table and Label reference 
 							DataRow[] Rows = ds.Tables["Sectors"].Select(string.Format("Sector = '{0}'", skill.Field<string>("Label").Replace("'", "''")), "Sector ASC", DataViewRowState.CurrentRows);

@@ -111,10 +111,11 @@ public class Tests
 		DataRow[] rows = Host.CustomTables.Tables["Skills"].Select("", "Skill");
 		Func<int, string[]> names = type => rows.Where(r => (int)r["SkillType"] == type).Select(r => (string)r["Skill"]).ToArray();
 		Func<string, DataRow> row = name => rows.Single(r => (string)r["Skill"] == name);
-		Assert.Equal(new[] { "Bricklaying", "First Aid", "Joinery", "Nursing", "Soldering", "Welding" }, names(0));
+		Assert.Equal(new[] { "360", "Bricklaying", "First Aid", "Joinery", "Nursing", "Soldering", "Welding" }, names(0));
 		Assert.Equal(new[] { "Care", "construction", "Metalwork" }, names(2));
 		Assert.Equal("SEC-CON", row("construction")["SkillId"]);
 		Assert.Equal("SEC-CON", row("Bricklaying")["SectorId"]);
+		Assert.Equal("SEC-CON", row("360")["SectorId"]);
 		Assert.Equal(row("Metalwork")["SkillId"], row("Soldering")["SectorId"]);
 		Assert.Equal(row("Care")["SkillId"], row("Nursing")["SectorId"]);
 		Assert.Equal(row("Care")["SkillId"], row("First Aid")["SectorId"]);

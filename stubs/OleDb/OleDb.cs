@@ -43,8 +43,8 @@ namespace System.Data.OleDb
 
 		/// <summary>
 		/// Adds the sheet named in [Name$] as a table whose columns are named by its first row.
-		/// Outside import mode each column takes the type most of its first eight rows hold, as
-		/// Jet does, and cells of another type are read as null.
+		/// Each column takes the type most of its first eight rows hold, as Jet does, and cells of
+		/// another type are read as null; in import mode every cell is read as text first.
 		/// </summary>
 		public int Fill(DataSet dataSet)
 		{
@@ -58,17 +58,16 @@ namespace System.Data.OleDb
 					while (reader.Read()) {
 						object[] values = new object[reader.FieldCount];
 						reader.GetValues(values);
-						rows.Add(values);
+						rows.Add(connection.ImportMode ? values.Select(v => v?.ToString()).ToArray() : values);
 					}
 					DataTable table = dataSet.Tables.Add(reader.Name);
 					for (int i = 0; rows.Count > 0 && i < rows[0].Length; i++) {
-						Type type = connection.ImportMode ? null : rows.Skip(1).Take(8).Select(r => r[i]).Where(v => v != null)
+						Type type = rows.Skip(1).Take(8).Select(r => r[i]).Where(v => v != null)
 							.GroupBy(v => v.GetType()).OrderByDescending(g => g.Count()).Select(g => g.Key).FirstOrDefault();
 						table.Columns.Add(rows[0][i] as string, type ?? typeof(string));
 					}
 					foreach (object[] values in rows.Skip(1))
-						table.Rows.Add(values.Select((v, i) => v == null || !(connection.ImportMode || v.GetType() == table.Columns[i].DataType) ? DBNull.Value
-							: connection.ImportMode ? v.ToString() : v).ToArray());
+						table.Rows.Add(values.Select((v, i) => v != null && v.GetType() == table.Columns[i].DataType ? v : DBNull.Value).ToArray());
 					return table.Rows.Count;
 				} while (reader.NextResult());
 			}

@@ -156,11 +156,11 @@ namespace ImportSkills
 			//Loop through existing skills
 			DataSet ds = (DataSet)RSObjectModel.Application.CustomTables;
 			// SkillType 0 marks skills here, and 2 marks labels in the next loop.
-			foreach (var skillObject in ds.Tables["Skills"].AsEnumerable().Where((Func<DataRow, bool>)(skillObject => skillObject.Field<int>("SkillType").Equals(0))))
+			foreach (var skillObject in ds.Tables["Skills"].AsEnumerable().Where(skillObject => skillObject.Field<int>("SkillType").Equals(0)))
 				skillsList.Add(skillObject.Field<string>("Skill").ToLower());
 
 			//Loop Through existing labels
-			foreach (var skill in ds.Tables["Skills"].AsEnumerable().Where((Func<DataRow, bool>)(skill => skill.Field<int>("SkillType").Equals(2))))
+			foreach (var skill in ds.Tables["Skills"].AsEnumerable().Where(skill => skill.Field<int>("SkillType").Equals(2)))
 				// All Labels
 				Labels.Add(skill.Field<string>("SkillId"), skill.Field<string>("Skill").ToLower());
 		}
@@ -249,7 +249,7 @@ namespace ImportSkills
 			string key = "";
 
 			// The sheet needs "Skill" and "Label" columns; rows where either is blank are skipped.
-			foreach (var skill in dsInput.Tables[0].AsEnumerable().Select((Func<DataRow, DataRow>)(skill => skill))) {
+			foreach (var skill in dsInput.Tables[0].AsEnumerable()) {
 				// All skills
 
 				if (!string.IsNullOrEmpty(skill.Field<string>("Skill")) && !string.IsNullOrEmpty(skill.Field<string>("Label"))) {
@@ -264,7 +264,7 @@ namespace ImportSkills
 							labelName = skill.Field<string>("Label").ToLower();
 
 							// Looks up the existing label's key by its lowercased name.
-							key = Labels.FirstOrDefault((Func<KeyValuePair<string, string>, bool>)(x => x.Value == labelName)).Key;
+							key = Labels.FirstOrDefault(x => x.Value == labelName).Key;
 						} else {
 							// Not an existing Add Table and Label reference 
 							DataRow[] Rows = ds.Tables["Sectors"].Select(string.Format("Sector = '{0}'", skill.Field<string>("Label").Replace("'", "''")), "Sector ASC", DataViewRowState.CurrentRows);

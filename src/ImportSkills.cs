@@ -28,8 +28,7 @@ namespace ImportSkills
 		public ImportSkillsPlugin()
 		{
 
-			RSObjectModel.Menu menu = null;
-			menu = RSObjectModel.Application.Menus[0];
+			RSObjectModel.Menu menu = RSObjectModel.Application.Menus[0];
 			// The item is placed under the first application menu's tag, and its name
 			// "ImportSkills" is what Startup checks.
 			RSObjectModel.Application.MainMenuItems.Add(new RSObjectModel.MainMenuItem("ImportSkills", "ImportSkills", menu.Tag, this));
@@ -167,8 +166,7 @@ namespace ImportSkills
 
 		private void button1_Click(object sender, System.EventArgs e)
 		{
-			var myDoc = new Microsoft.VisualBasic.Devices.Computer();
-			openFileDialog1.InitialDirectory = myDoc.FileSystem.SpecialDirectories.MyDocuments;
+			openFileDialog1.InitialDirectory = new Microsoft.VisualBasic.Devices.Computer().FileSystem.SpecialDirectories.MyDocuments;
 			// Setting up default folder
 			openFileDialog1.Filter = "Excel Spreadsheet*.xls|*.xls";
 			openFileDialog1.RestoreDirectory = true;
@@ -194,9 +192,6 @@ namespace ImportSkills
 		/// </summary>
 		private bool GetData(string fileName)
 		{
-			System.Data.OleDb.OleDbDataAdapter da = null;
-
-			System.Data.OleDb.OleDbConnection conn = null;
 			// Get the spreadsheet name we need to work with
 
 			sheetName = Interaction.InputBox("Enter Sheet Name." + Environment.NewLine + "This will be Sheet1 unless you have changed it", "", "Sheet1", -1, -1);
@@ -204,15 +199,15 @@ namespace ImportSkills
 			if (string.IsNullOrEmpty(sheetName))
 				return false;
 
-			conn = new System.Data.OleDb.OleDbConnection(string.Format("provider=Microsoft.Jet.OLEDB.4.0; data source={0}; Extended Properties=\"Excel 8.0;IMEX=1;\"", fileName));
+			System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(string.Format("provider=Microsoft.Jet.OLEDB.4.0; data source={0}; Extended Properties=\"Excel 8.0;IMEX=1;\"", fileName));
 
 			// A "]" in the name would close the bracketed identifier early, so it is stripped;
 			// "Sheet1" becomes select * from [Sheet1$].
-			da = new System.Data.OleDb.OleDbDataAdapter(string.Format("select * from [{0}$]", sheetName.Replace("]", "")), conn);
+			System.Data.OleDb.OleDbDataAdapter da = new System.Data.OleDb.OleDbDataAdapter(string.Format("select * from [{0}$]", sheetName.Replace("]", "")), conn);
 			try {
 				// Disposes the previous Run's dataset so its rows are not mixed with the new
 				// sheet.
-				if ((dsInput != null))
+				if (dsInput != null)
 					dsInput.Dispose();
 				dsInput = new DataSet();
 
@@ -236,9 +231,7 @@ namespace ImportSkills
 		/// </summary>
 		private string GetStringKey()
 		{
-			string intRnd = null;
-			intRnd = RandomNo.Next(100000, 999999).ToString() + "-" + RandomNo.Next(1000, 9999).ToString();
-			return intRnd;
+			return RandomNo.Next(100000, 999999).ToString() + "-" + RandomNo.Next(1000, 9999).ToString();
 		}
 
 		private void ImportData()

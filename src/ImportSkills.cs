@@ -159,9 +159,9 @@ namespace ImportSkills
 				skillsList.Add(skillObject.Field<string>("Skill").ToLower());
 
 			//Loop Through existing labels
-			foreach (var skill in ds.Tables["Skills"].AsEnumerable().Where(skill => skill.Field<int>("SkillType").Equals(2)))
+			foreach (var label in ds.Tables["Skills"].AsEnumerable().Where(label => label.Field<int>("SkillType").Equals(2)))
 				// All Labels
-				Labels.Add(skill.Field<string>("SkillId"), skill.Field<string>("Skill").ToLower());
+				Labels.Add(label.Field<string>("SkillId"), label.Field<string>("Skill").ToLower());
 		}
 
 		private void button1_Click(object sender, System.EventArgs e)
